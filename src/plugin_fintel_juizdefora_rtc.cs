@@ -1181,6 +1181,7 @@ namespace plugins
             Log.WriteLine("Soap: " + soap);
             System.Net.HttpWebRequest req = (System.Net.HttpWebRequest)
             System.Net.WebRequest.Create(url);
+            req.ServerCertificateValidationCallback = ValidaCertificado;
             // A client certificate is attached only for https URLs, and the check ignores case.
             // The http test endpoint is sent without one. On https, a null certificado reaches
             // ClientCertificates.Add as it is.
