@@ -1,3 +1,4 @@
+// Example host: does the host program's part for trying the plug-in, and nothing more.
 using System;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
