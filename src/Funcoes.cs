@@ -40,8 +40,8 @@ namespace Funcoes
         public static bool CarregaParamNumeroNotaPrefeitura(string cnpj)
         {
             XmlElement prestador = BuscaPrestador(cnpj);
-            return prestador != null && prestador.GetElementsByTagName("NumeroNotaPrefeitura").Count > 0 &&
-                prestador.GetElementsByTagName("NumeroNotaPrefeitura")[0].InnerText.Trim().Equals("sim", StringComparison.OrdinalIgnoreCase);
+            XmlElement parametro = prestador == null ? null : prestador["NumeroNotaPrefeitura"];
+            return parametro != null && parametro.InnerText.Trim().Equals("sim", StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>

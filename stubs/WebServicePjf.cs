@@ -103,8 +103,11 @@ namespace stubs
             lotes[protocolo] = lote;
             XmlNodeList declaracoes = pedido.GetElementsByTagName("InfDeclaracaoPrestacaoServico", ABRASF);
             foreach (XmlElement declaracao in declaracoes)
-                if (notas.Exists(n => n.Cnpj == lote.Cnpj && n.Rps == IdentificacaoRps(declaracao)))
-                    lote.Erros.Add("<MensagemRetorno>" + IdentificacaoRps(declaracao) + "<Codigo>E10</Codigo><Mensagem>RPS já informado.</Mensagem></MensagemRetorno>");
+            {
+                string rps = IdentificacaoRps(declaracao);
+                if (notas.Exists(n => n.Cnpj == lote.Cnpj && n.Rps == rps))
+                    lote.Erros.Add("<MensagemRetorno>" + rps + "<Codigo>E10</Codigo><Mensagem>RPS já informado.</Mensagem></MensagemRetorno>");
+            }
             if (lote.Erros.Count == 0)
                 foreach (XmlElement declaracao in declaracoes)
                     lote.Notas.Add(GeraNota(lote.Cnpj, declaracao));
@@ -142,8 +145,8 @@ namespace stubs
 
         private string ConsultarNfsePorRps(XmlDocument pedido)
         {
-            string rps = IdentificacaoRps(pedido.DocumentElement);
-            Nota nota = notas.Find(n => n.Cnpj == Texto(pedido, "//n:Prestador/n:CpfCnpj/*") && n.Rps == rps);
+            string rps = IdentificacaoRps(pedido.DocumentElement), cnpj = Texto(pedido, "//n:Prestador/n:CpfCnpj/*");
+            Nota nota = notas.Find(n => n.Cnpj == cnpj && n.Rps == rps);
             if (nota == null)
                 return Erro("ConsultarNfseRpsResposta", "E92", "RPS não convertido em NFS-e para este prestador.", "Confira número, série e tipo do RPS.");
             return "<ConsultarNfseRpsResposta xmlns=\"" + PJF + "\">" + CompNfse(nota) + "</ConsultarNfseRpsResposta>";
@@ -152,8 +155,9 @@ namespace stubs
         private string ConsultarNfseFaixa(XmlDocument pedido)
         {
             long inicial = long.Parse(Texto(pedido, "//n:NumeroNfseInicial"));
-            string final = Texto(pedido, "//n:NumeroNfseFinal");
-            List<Nota> faixa = notas.FindAll(n => n.Cnpj == Texto(pedido, "//n:Prestador/n:CpfCnpj/*") && n.Numero >= inicial && n.Numero <= (final == "" ? inicial : long.Parse(final)));
+            string final = Texto(pedido, "//n:NumeroNfseFinal"), cnpj = Texto(pedido, "//n:Prestador/n:CpfCnpj/*");
+            long ultima = final == "" ? inicial : long.Parse(final);
+            List<Nota> faixa = notas.FindAll(n => n.Cnpj == cnpj && n.Numero >= inicial && n.Numero <= ultima);
             if (faixa.Count == 0)
                 return Erro("ConsultarNfseFaixaResposta", "E78", "Nenhuma NFS-e deste prestador na faixa informada.", "Confira a faixa de números.");
             return "<ConsultarNfseFaixaResposta xmlns=\"" + PJF + "\"><ListaNfse>" + string.Concat(faixa.ConvertAll(CompNfse)) + "</ListaNfse></ConsultarNfseFaixaResposta>";
@@ -164,7 +168,8 @@ namespace stubs
             XmlElement pedidoCancelamento = (XmlElement)pedido.GetElementsByTagName("Pedido", ABRASF)[0];
             if (!AssinaturasConferem(pedido, pedidoCancelamento))
                 return Erro("CancelarNfseResposta", "E160", "Pedido de cancelamento sem assinatura ou com assinatura inválida.", "Assine InfPedidoCancelamento com o certificado do prestador.");
-            Nota nota = notas.Find(n => n.Numero.ToString() == Texto(pedido, "//n:IdentificacaoNfse/n:Numero") && n.Cnpj == Texto(pedido, "//n:IdentificacaoNfse/n:CpfCnpj/*"));
+            string numero = Texto(pedido, "//n:IdentificacaoNfse/n:Numero"), cnpj = Texto(pedido, "//n:IdentificacaoNfse/n:CpfCnpj/*");
+            Nota nota = notas.Find(n => n.Numero.ToString() == numero && n.Cnpj == cnpj);
             if (nota == null)
                 return Erro("CancelarNfseResposta", "E78", "NFS-e inexistente para este prestador.", "Confira o número da NFS-e e o prestador.");
             if (nota.Cancelamento != null)
