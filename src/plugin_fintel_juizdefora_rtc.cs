@@ -371,7 +371,8 @@ namespace plugins
                 destInf.OptanteSimplesNacional = origInf.OptanteSimplesNacional;
                 destInf.IncentivoFiscal = origInf.IncentivoFiscal;
                 destInf.IBSCBS = new nfse_fintel_rtc.TCRTCInfoIBSCBS();
-                tcIBSCBS IBSCBS = origInf.IBSCBS;
+                // An RPS without the group reads as an empty one, so its codes stay at their defaults.
+                tcIBSCBS IBSCBS = origInf.IBSCBS ?? new tcIBSCBS();
                 #region Bloco IBSCBS
 
                 // The source holds codes as text, either as the bare code or already with the enum
@@ -590,7 +591,7 @@ namespace plugins
                 }
 
                 tcGReeRepRes ree = new tcGReeRepRes();
-                ree = origInf.IBSCBS.valores.gReeRepRes;
+                ree = IBSCBS.valores != null ? IBSCBS.valores.gReeRepRes : null;
                 // The reimbursement group is sent only when at least one document exists. An empty
                 // list leaves gReeRepRes unset, so the element is omitted.
                 if (ree != null && ree.documentos != null && ree.documentos.Count > 0)
@@ -1054,34 +1055,31 @@ namespace plugins
                     destInfServValores.ValorServicos = origInfServValores.ValorServicos;
                     destInfServValores.ValorDeducoesSpecified = origInfServValores.ValorDeducoesSpecified;
                     destInfServValores.ValorDeducoes = origInfServValores.ValorDeducoes;
-                    // From here to the discounts, each field is assigned from the same destination
-                    // object, not from origInfServValores. Only ValorServicos and the deductions
-                    // carry values from the city's reply.
-                    destInfServValores.ValorPisSpecified = destInfServValores.ValorPisSpecified;
-                    destInfServValores.ValorPis = destInfServValores.ValorPis;
-                    destInfServValores.ValorCofinsSpecified = destInfServValores.ValorCofinsSpecified;
-                    destInfServValores.ValorCofins = destInfServValores.ValorCofins;
-                    destInfServValores.ValorInssSpecified = destInfServValores.ValorInssSpecified;
-                    destInfServValores.ValorInss = destInfServValores.ValorInss;
-                    destInfServValores.ValorIrSpecified = destInfServValores.ValorIrSpecified;
-                    destInfServValores.ValorIr = destInfServValores.ValorIr;
-                    destInfServValores.ValorCsllSpecified = destInfServValores.ValorCsllSpecified;
-                    destInfServValores.ValorCsll = destInfServValores.ValorCsll;
-                    destInfServValores.OutrasRetencoesSpecified = destInfServValores.OutrasRetencoesSpecified;
-                    destInfServValores.OutrasRetencoes = destInfServValores.OutrasRetencoes;
-                    destInfServValores.ValorIssSpecified = destInfServValores.ValorIssSpecified;
-                    destInfServValores.ValorIss = destInfServValores.ValorIss;
-                    destInfServValores.AliquotaSpecified = destInfServValores.AliquotaSpecified;
-                    destInfServValores.Aliquota = destInfServValores.Aliquota;
-                    destInfServValores.DescontoIncondicionadoSpecified = destInfServValores.DescontoIncondicionadoSpecified;
-                    destInfServValores.DescontoIncondicionado = destInfServValores.DescontoIncondicionado;
-                    destInfServValores.DescontoCondicionadoSpecified = destInfServValores.DescontoCondicionadoSpecified;
-                    destInfServValores.DescontoCondicionado = destInfServValores.DescontoCondicionado;
+                    destInfServValores.ValorPisSpecified = origInfServValores.ValorPisSpecified;
+                    destInfServValores.ValorPis = origInfServValores.ValorPis;
+                    destInfServValores.ValorCofinsSpecified = origInfServValores.ValorCofinsSpecified;
+                    destInfServValores.ValorCofins = origInfServValores.ValorCofins;
+                    destInfServValores.ValorInssSpecified = origInfServValores.ValorInssSpecified;
+                    destInfServValores.ValorInss = origInfServValores.ValorInss;
+                    destInfServValores.ValorIrSpecified = origInfServValores.ValorIrSpecified;
+                    destInfServValores.ValorIr = origInfServValores.ValorIr;
+                    destInfServValores.ValorCsllSpecified = origInfServValores.ValorCsllSpecified;
+                    destInfServValores.ValorCsll = origInfServValores.ValorCsll;
+                    destInfServValores.OutrasRetencoesSpecified = origInfServValores.OutrasRetencoesSpecified;
+                    destInfServValores.OutrasRetencoes = origInfServValores.OutrasRetencoes;
+                    destInfServValores.ValorIssSpecified = origInfServValores.ValorIssSpecified;
+                    destInfServValores.ValorIss = origInfServValores.ValorIss;
+                    destInfServValores.AliquotaSpecified = origInfServValores.AliquotaSpecified;
+                    destInfServValores.Aliquota = origInfServValores.Aliquota;
+                    destInfServValores.DescontoIncondicionadoSpecified = origInfServValores.DescontoIncondicionadoSpecified;
+                    destInfServValores.DescontoIncondicionado = origInfServValores.DescontoIncondicionado;
+                    destInfServValores.DescontoCondicionadoSpecified = origInfServValores.DescontoCondicionadoSpecified;
+                    destInfServValores.DescontoCondicionado = origInfServValores.DescontoCondicionado;
                 }
                 destInfServ.IssRetido = origInfServ.IssRetido;
-                // ResponsavelRetencao is also assigned from the destination itself.
-                destInfServ.ResponsavelRetencaoSpecified = destInfServ.ResponsavelRetencaoSpecified;
-                destInfServ.ResponsavelRetencao = destInfServ.ResponsavelRetencao;
+                // The city's layout has no Specified flag here: 0 means no retention responsible.
+                destInfServ.ResponsavelRetencaoSpecified = origInfServ.ResponsavelRetencao != 0;
+                destInfServ.ResponsavelRetencao = origInfServ.ResponsavelRetencao;
                 destInfServ.ItemListaServico = origInfServ.ItemListaServico;
                 destInfServ.CodigoCnaeSpecified = origInfServ.CodigoCnaeSpecified;
                 destInfServ.CodigoCnae = origInfServ.CodigoCnae;
@@ -1306,10 +1304,9 @@ namespace plugins
             catch (Exception ex)
             {
                 Log.WriteLine("ERRO TrataRespostaConsultarLoteRps(): " + ex.Message);
-                // Any exception becomes Situacao 1 with code E99 and the exception text as the
-                // message. Nothing here escapes that text. A message containing "<" or "&" makes
-                // the returned string malformed XML.
-                return "<ConsultarLoteRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>1</Situacao><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>" + ex.Message + "</Mensagem><Correcao>Verficiar Log do integrador para identificar erro.</Correcao></MensagemRetorno></ListaMensagemRetorno></ConsultarLoteRpsResposta>";
+                // Any exception becomes Situacao 1 with code E99 and the exception text, escaped,
+                // as the message.
+                return "<ConsultarLoteRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>1</Situacao><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>" + System.Security.SecurityElement.Escape(ex.Message) + "</Mensagem><Correcao>Verficiar Log do integrador para identificar erro.</Correcao></MensagemRetorno></ListaMensagemRetorno></ConsultarLoteRpsResposta>";
             }
         }
 
@@ -1350,7 +1347,7 @@ namespace plugins
             catch (Exception ex)
             {
                 Log.WriteLine("ERRO TrataRespostaConsultarNfsePorRps(): " + ex.Message);
-                return "<ConsultarNfseRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>" + ex.Message + "</Mensagem><Correcao>Verficiar Log do integrador para identificar erro.</Correcao></MensagemRetorno></ListaMensagemRetorno></ConsultarNfseRpsResposta>";
+                return "<ConsultarNfseRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>" + System.Security.SecurityElement.Escape(ex.Message) + "</Mensagem><Correcao>Verficiar Log do integrador para identificar erro.</Correcao></MensagemRetorno></ListaMensagemRetorno></ConsultarNfseRpsResposta>";
             }
         }
 
@@ -1387,7 +1384,7 @@ namespace plugins
             catch (Exception ex)
             {
                 Log.WriteLine("ERRO TrataRespostaConsultarNfseFaixa(): " + ex.Message);
-                return "<ConsultarNfseFaixaResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>" + ex.Message + "</Mensagem><Correcao>Verficiar Log do integrador para identificar erro.</Correcao></MensagemRetorno></ListaMensagemRetorno></ConsultarNfseFaixaResposta>";
+                return "<ConsultarNfseFaixaResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>" + System.Security.SecurityElement.Escape(ex.Message) + "</Mensagem><Correcao>Verficiar Log do integrador para identificar erro.</Correcao></MensagemRetorno></ListaMensagemRetorno></ConsultarNfseFaixaResposta>";
             }
         }
 
@@ -1431,7 +1428,7 @@ namespace plugins
             catch (Exception ex)
             {
                 Log.WriteLine("ERRO TrataRespostaCancelarNfse(): " + ex.Message);
-                return "<CancelarNfseResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>" + ex.Message + "</Mensagem><Correcao>Verficiar Log do integrador para identificar erro.</Correcao></MensagemRetorno></ListaMensagemRetorno></CancelarNfseResposta>";
+                return "<CancelarNfseResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>" + System.Security.SecurityElement.Escape(ex.Message) + "</Mensagem><Correcao>Verficiar Log do integrador para identificar erro.</Correcao></MensagemRetorno></ListaMensagemRetorno></CancelarNfseResposta>";
             }
         }
     }

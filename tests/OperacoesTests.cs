@@ -89,6 +89,10 @@ namespace plugin_fintel_juizdefora_rtc.Tests
             XmlDocument semAssinatura = EnviaLote(Le<BeltaroEnviarLoteRpsEnvio>("EnviarLoteRps.xml"), null);
             Assert.Empty(Textos(semAssinatura, "Protocolo"));
             Assert.Equal(new[] { "E160" }, Textos(semAssinatura, "Codigo"));
+
+            BeltaroEnviarLoteRpsEnvio semValores = Le<BeltaroEnviarLoteRpsEnvio>("EnviarLoteRps.xml");
+            semValores.EnviarLoteRpsEnvio.LoteRps.ListaRps[2].InfDeclaracaoPrestacaoServico.IBSCBS.valores = null;
+            Assert.Equal(new[] { "2" }, Textos(EnviaLote(semValores, Certificado()), "Protocolo"));
         }
 
         [Fact]

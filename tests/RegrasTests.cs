@@ -51,6 +51,15 @@ namespace plugin_fintel_juizdefora_rtc.Tests
             Assert.Equal("2496", rps[1].InfDeclaracaoPrestacaoServico.Tomador.Endereco.CodigoPais);
             Assert.Null(rps[0].InfDeclaracaoPrestacaoServico.Tomador.Endereco.CodigoPais);
             Assert.Equal("00000000000000", rps[2].InfDeclaracaoPrestacaoServico.Tomador.IdentificacaoTomador.CpfCnpj.Item);
+
+            BeltaroEnviarLoteRpsEnvio incompleto = Le<BeltaroEnviarLoteRpsEnvio>("EnviarLoteRps.xml");
+            incompleto.EnviarLoteRpsEnvio.LoteRps.ListaRps[1].InfDeclaracaoPrestacaoServico.IBSCBS = null;
+            incompleto.EnviarLoteRpsEnvio.LoteRps.ListaRps[2].InfDeclaracaoPrestacaoServico.IBSCBS.valores = null;
+            rps = plugin.ConverteEnviarLoteRpsEnvio(incompleto).LoteRps.ListaRps;
+            Assert.Null(rps[1].InfDeclaracaoPrestacaoServico.IBSCBS.dest);
+            Assert.Null(rps[1].InfDeclaracaoPrestacaoServico.IBSCBS.valores.trib);
+            Assert.Null(rps[2].InfDeclaracaoPrestacaoServico.IBSCBS.valores.trib);
+            Assert.Equal(nfse_fintel_rtc.TSCodNaoNIF.Item1, rps[2].InfDeclaracaoPrestacaoServico.IBSCBS.dest.Item);
         }
 
         [Fact]
