@@ -332,10 +332,9 @@ namespace plugins
             dest.LoteRps.versao = orig.EnviarLoteRpsEnvio.LoteRps.versao;
             dest.LoteRps.NumeroLote = orig.EnviarLoteRpsEnvio.LoteRps.NumeroLote;
             dest.LoteRps.CpfCnpj = new nfse_fintel_rtc.tcCpfCnpj();
-            // Both CPF/CNPJ choice enums are assumed to share value 0 for the same choice. Any
-            // other source value becomes 1. This keeps the mapping working even if the source enum
-            // has more members than the two here.
-            dest.LoteRps.CpfCnpj.ItemElementName = (nfse_fintel_rtc.ItemChoiceType)(orig.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.ItemElementName == 0 ? 0 : 1);
+            // A source Cnpj choice stays Cnpj, and any other source choice becomes Cpf. This keeps
+            // the mapping working even if the source enum has more members than the two here.
+            dest.LoteRps.CpfCnpj.ItemElementName = orig.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.ItemElementName == ItemChoiceType.Cnpj ? nfse_fintel_rtc.ItemChoiceType.Cnpj : nfse_fintel_rtc.ItemChoiceType.Cpf;
             dest.LoteRps.CpfCnpj.Item = orig.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item;
             dest.LoteRps.InscricaoMunicipal = orig.EnviarLoteRpsEnvio.LoteRps.InscricaoMunicipal;
             dest.LoteRps.QuantidadeRps = orig.EnviarLoteRpsEnvio.LoteRps.QuantidadeRps;
@@ -784,7 +783,7 @@ namespace plugins
 
                 destInf.Prestador = new nfse_fintel_rtc.tcIdentificacaoPrestador();
                 destInf.Prestador.CpfCnpj = new nfse_fintel_rtc.tcCpfCnpj();
-                destInf.Prestador.CpfCnpj.ItemElementName = (nfse_fintel_rtc.ItemChoiceType)(orig.EnviarLoteRpsEnvio.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.ItemElementName == 0 ? 0 : 1);
+                destInf.Prestador.CpfCnpj.ItemElementName = orig.EnviarLoteRpsEnvio.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.ItemElementName == ItemChoiceType.Cnpj ? nfse_fintel_rtc.ItemChoiceType.Cnpj : nfse_fintel_rtc.ItemChoiceType.Cpf;
                 destInf.Prestador.CpfCnpj.Item = orig.EnviarLoteRpsEnvio.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.Item;
                 destInf.Prestador.InscricaoMunicipal = orig.EnviarLoteRpsEnvio.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Prestador.InscricaoMunicipal;
 
@@ -799,7 +798,7 @@ namespace plugins
                         if (origInfTomador.IdentificacaoTomador.CpfCnpj != null)
                         {
                             destInfTomador.IdentificacaoTomador.CpfCnpj = new nfse_fintel_rtc.tcCpfCnpj();
-                            destInfTomador.IdentificacaoTomador.CpfCnpj.ItemElementName = (nfse_fintel_rtc.ItemChoiceType)(origInfTomador.IdentificacaoTomador.CpfCnpj.ItemElementName == 0 ? 0 : 1);
+                            destInfTomador.IdentificacaoTomador.CpfCnpj.ItemElementName = origInfTomador.IdentificacaoTomador.CpfCnpj.ItemElementName == ItemChoiceType.Cnpj ? nfse_fintel_rtc.ItemChoiceType.Cnpj : nfse_fintel_rtc.ItemChoiceType.Cpf;
                             destInfTomador.IdentificacaoTomador.CpfCnpj.Item = origInfTomador.IdentificacaoTomador.CpfCnpj.Item;
                         }
                         destInfTomador.IdentificacaoTomador.InscricaoMunicipal = origInfTomador.IdentificacaoTomador.InscricaoMunicipal;
@@ -868,7 +867,7 @@ namespace plugins
             nfse_fintel_rtc.ConsultarLoteRpsEnvio dest = new nfse_fintel_rtc.ConsultarLoteRpsEnvio();
             dest.Prestador = new nfse_fintel_rtc.tcIdentificacaoPrestador();
             dest.Prestador.CpfCnpj = new nfse_fintel_rtc.tcCpfCnpj();
-            dest.Prestador.CpfCnpj.ItemElementName = (nfse_fintel_rtc.ItemChoiceType)(orig.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.ItemElementName == 0 ? 0 : 1);
+            dest.Prestador.CpfCnpj.ItemElementName = orig.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.ItemElementName == ItemChoiceType.Cnpj ? nfse_fintel_rtc.ItemChoiceType.Cnpj : nfse_fintel_rtc.ItemChoiceType.Cpf;
             dest.Prestador.CpfCnpj.Item = orig.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item;
             dest.Prestador.InscricaoMunicipal = orig.ConsultarLoteRpsEnvio.Prestador.InscricaoMunicipal;
             // The protocol is the one returned by the lot submission. The lookup fails on the city
@@ -882,7 +881,7 @@ namespace plugins
             nfse_fintel_rtc.ConsultarNfseRpsEnvio dest = new nfse_fintel_rtc.ConsultarNfseRpsEnvio();
             dest.Prestador = new nfse_fintel_rtc.tcIdentificacaoPrestador();
             dest.Prestador.CpfCnpj = new nfse_fintel_rtc.tcCpfCnpj();
-            dest.Prestador.CpfCnpj.ItemElementName = (nfse_fintel_rtc.ItemChoiceType)(orig.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.ItemElementName == 0 ? 0 : 1);
+            dest.Prestador.CpfCnpj.ItemElementName = orig.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.ItemElementName == ItemChoiceType.Cnpj ? nfse_fintel_rtc.ItemChoiceType.Cnpj : nfse_fintel_rtc.ItemChoiceType.Cpf;
             dest.Prestador.CpfCnpj.Item = orig.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item;
             dest.Prestador.InscricaoMunicipal = orig.ConsultarNfseRpsEnvio.Prestador.InscricaoMunicipal;
             dest.IdentificacaoRps = new nfse_fintel_rtc.tcIdentificacaoRps();
@@ -897,7 +896,7 @@ namespace plugins
             nfse_fintel_rtc.ConsultarNfseFaixaEnvio dest = new nfse_fintel_rtc.ConsultarNfseFaixaEnvio();
             dest.Prestador = new nfse_fintel_rtc.tcIdentificacaoPrestador();
             dest.Prestador.CpfCnpj = new nfse_fintel_rtc.tcCpfCnpj();
-            dest.Prestador.CpfCnpj.ItemElementName = (nfse_fintel_rtc.ItemChoiceType)(orig.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.ItemElementName == 0 ? 0 : 1);
+            dest.Prestador.CpfCnpj.ItemElementName = orig.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.ItemElementName == ItemChoiceType.Cnpj ? nfse_fintel_rtc.ItemChoiceType.Cnpj : nfse_fintel_rtc.ItemChoiceType.Cpf;
             dest.Prestador.CpfCnpj.Item = orig.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.Item;
             dest.Prestador.InscricaoMunicipal = orig.ConsultarNfseFaixaEnvio.Prestador.InscricaoMunicipal;
             dest.Faixa = new nfse_fintel_rtc.ConsultarNfseFaixaEnvioFaixa();
@@ -919,7 +918,7 @@ namespace plugins
             dest.Pedido.InfPedidoCancelamento.Id = orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.Id;
             dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse = new nfse_fintel_rtc.tcIdentificacaoNfse();
             dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj = new nfse_fintel_rtc.tcCpfCnpj();
-            dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.ItemElementName = (nfse_fintel_rtc.ItemChoiceType)(orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.ItemElementName == 0 ? 0 : 1);
+            dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.ItemElementName = orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.ItemElementName == ItemChoiceType.Cnpj ? nfse_fintel_rtc.ItemChoiceType.Cnpj : nfse_fintel_rtc.ItemChoiceType.Cpf;
             dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item = orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item;
             dest.Pedido.InfPedidoCancelamento.IdentificacaoNfse.InscricaoMunicipal = orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.InscricaoMunicipal;
             // The cancellation number goes through the same reduction as the range lookup, so the
@@ -1096,8 +1095,8 @@ namespace plugins
             {
                 destInf.Prestador = new tcIdentificacaoPrestador();
                 destInf.Prestador.CpfCnpj = new tcCpfCnpj();
-                // The provider's document choice is always set to 0, whatever the reply held.
-                destInf.Prestador.CpfCnpj.ItemElementName = 0;
+                // The provider's document choice is always set to Cnpj, whatever the reply held.
+                destInf.Prestador.CpfCnpj.ItemElementName = ItemChoiceType.Cnpj;
                 destInf.Prestador.CpfCnpj.Item = origInf.Prestador.CpfCnpj.Item;
                 destInf.Prestador.InscricaoMunicipal = origInf.Prestador.InscricaoMunicipal;
             }
@@ -1106,7 +1105,7 @@ namespace plugins
                 destInf.Tomador = new tcDadosTomador();
                 destInf.Tomador.IdentificacaoTomador = new tcIdentificacaoTomador();
                 destInf.Tomador.IdentificacaoTomador.CpfCnpj = new tcCpfCnpj();
-                destInf.Tomador.IdentificacaoTomador.CpfCnpj.ItemElementName = origInf.Tomador.IdentificacaoTomador.CpfCnpj.ItemElementName == 0 ? 0 : (ItemChoiceType)1;
+                destInf.Tomador.IdentificacaoTomador.CpfCnpj.ItemElementName = origInf.Tomador.IdentificacaoTomador.CpfCnpj.ItemElementName == nfse_fintel_rtc.ItemChoiceType.Cnpj ? ItemChoiceType.Cnpj : ItemChoiceType.Cpf;
                 destInf.Tomador.IdentificacaoTomador.CpfCnpj.Item = origInf.Tomador.IdentificacaoTomador.CpfCnpj.Item;
                 destInf.Tomador.IdentificacaoTomador.InscricaoMunicipal = origInf.Tomador.IdentificacaoTomador.InscricaoMunicipal;
                 destInf.Tomador.RazaoSocial = origInf.Tomador.RazaoSocial;
