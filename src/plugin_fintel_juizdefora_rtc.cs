@@ -74,13 +74,11 @@ namespace plugins
             // would throw.
             string UsaProtocoloTLS = FunGenericas.BuscaComplementosConfigurador(envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item, "UsaProtocoloTLS");
             Log.WriteLine("plugin_fintel_juizdefora_rtc BeltaroEnviarLoteRps " + VERSAO);
-            nfse_fintel_rtc.EnviarLoteRpsEnvio envioOK = null;
-            envioOK = ConverteEnviarLoteRpsEnvio(envio);
+            nfse_fintel_rtc.EnviarLoteRpsEnvio envioOK = ConverteEnviarLoteRpsEnvio(envio);
             // 512000 is only the starting capacity. MemoryStream grows when the serialized lot is
             // larger.
             System.IO.Stream STR = new System.IO.MemoryStream(512000);
-            System.Xml.Serialization.XmlSerializer XMLS = null;
-            XMLS = new System.Xml.Serialization.XmlSerializer(typeof(nfse_fintel_rtc.EnviarLoteRpsEnvio));
+            System.Xml.Serialization.XmlSerializer XMLS = new System.Xml.Serialization.XmlSerializer(typeof(nfse_fintel_rtc.EnviarLoteRpsEnvio));
             XMLS.Serialize(STR, envioOK);
             STR.Seek(0, System.IO.SeekOrigin.Begin);
             byte[] Blob = new byte[STR.Length];
@@ -90,8 +88,7 @@ namespace plugins
             string EnvioXML = System.Text.Encoding.UTF8.GetString(Blob);
             Log.WriteLine("ENVIO convertido\r\n" + EnvioXML);
 
-            System.Xml.XmlDocument Dom;
-            Dom = new System.Xml.XmlDocument();
+            System.Xml.XmlDocument Dom = new System.Xml.XmlDocument();
             Dom.LoadXml(EnvioXML);
             if (certificado != null)
             {
@@ -152,11 +149,9 @@ namespace plugins
         {
             string UsaProtocoloTLS = FunGenericas.BuscaComplementosConfigurador(envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item, "UsaProtocoloTLS");
             Log.WriteLine("plugin_fintel_juizdefora_rtc BeltaroConsultarLoteRps " + VERSAO);
-            nfse_fintel_rtc.ConsultarLoteRpsEnvio envioOK = null;
-            envioOK = ConverteConsultarLoteRpsEnvio(envio);
+            nfse_fintel_rtc.ConsultarLoteRpsEnvio envioOK = ConverteConsultarLoteRpsEnvio(envio);
             System.IO.Stream STR = new System.IO.MemoryStream(512000);
-            System.Xml.Serialization.XmlSerializer XMLS = null;
-            XMLS = new System.Xml.Serialization.XmlSerializer(typeof(nfse_fintel_rtc.ConsultarLoteRpsEnvio));
+            System.Xml.Serialization.XmlSerializer XMLS = new System.Xml.Serialization.XmlSerializer(typeof(nfse_fintel_rtc.ConsultarLoteRpsEnvio));
             XMLS.Serialize(STR, envioOK);
             STR.Seek(0, System.IO.SeekOrigin.Begin);
             byte[] Blob = new byte[STR.Length];
@@ -164,8 +159,7 @@ namespace plugins
             string EnvioXML = System.Text.Encoding.UTF8.GetString(Blob);
             Log.WriteLine("ENVIO convertido\r\n" + EnvioXML);
 
-            System.Xml.XmlDocument Dom;
-            Dom = new System.Xml.XmlDocument();
+            System.Xml.XmlDocument Dom = new System.Xml.XmlDocument();
             Dom.LoadXml(EnvioXML);
             // Lookups carry no Id attribute to sign, so they are only schema-validated before
             // sending.
@@ -193,11 +187,9 @@ namespace plugins
         {
             Log.WriteLine("plugin_fintel_juizdefora_rtc BeltaroConsultarNfseRps " + VERSAO);
             string UsaProtocoloTLS = FunGenericas.BuscaComplementosConfigurador(envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item, "UsaProtocoloTLS");
-            nfse_fintel_rtc.ConsultarNfseRpsEnvio envioOK = null;
-            envioOK = ConverteConsultarNfseRpsEnvio(envio);
+            nfse_fintel_rtc.ConsultarNfseRpsEnvio envioOK = ConverteConsultarNfseRpsEnvio(envio);
             System.IO.Stream STR = new System.IO.MemoryStream(512000);
-            System.Xml.Serialization.XmlSerializer XMLS = null;
-            XMLS = new System.Xml.Serialization.XmlSerializer(typeof(nfse_fintel_rtc.ConsultarNfseRpsEnvio));
+            System.Xml.Serialization.XmlSerializer XMLS = new System.Xml.Serialization.XmlSerializer(typeof(nfse_fintel_rtc.ConsultarNfseRpsEnvio));
             XMLS.Serialize(STR, envioOK);
             STR.Seek(0, System.IO.SeekOrigin.Begin);
             byte[] Blob = new byte[STR.Length];
@@ -205,8 +197,7 @@ namespace plugins
             string EnvioXML = System.Text.Encoding.UTF8.GetString(Blob);
             Log.WriteLine("ENVIO convertido\r\n" + EnvioXML);
 
-            System.Xml.XmlDocument Dom;
-            Dom = new System.Xml.XmlDocument();
+            System.Xml.XmlDocument Dom = new System.Xml.XmlDocument();
             Dom.LoadXml(EnvioXML);
             ValidadorXml.ValidaXML(
                    NAMESPACE,
@@ -234,11 +225,9 @@ namespace plugins
         {
             Log.WriteLine("plugin_fintel_juizdefora_rtc BeltaroConsultarNfse " + VERSAO);
             string UsaProtocoloTLS = FunGenericas.BuscaComplementosConfigurador(envio.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.Item, "UsaProtocoloTLS");
-            nfse_fintel_rtc.ConsultarNfseFaixaEnvio envioOK = null;
-            envioOK = ConverteConsultarNfseEnvio(envio);
+            nfse_fintel_rtc.ConsultarNfseFaixaEnvio envioOK = ConverteConsultarNfseEnvio(envio);
             System.IO.Stream STR = new System.IO.MemoryStream(512000);
-            System.Xml.Serialization.XmlSerializer XMLS = null;
-            XMLS = new System.Xml.Serialization.XmlSerializer(typeof(nfse_fintel_rtc.ConsultarNfseFaixaEnvio));
+            System.Xml.Serialization.XmlSerializer XMLS = new System.Xml.Serialization.XmlSerializer(typeof(nfse_fintel_rtc.ConsultarNfseFaixaEnvio));
             XMLS.Serialize(STR, envioOK);
             STR.Seek(0, System.IO.SeekOrigin.Begin);
             byte[] Blob = new byte[STR.Length];
@@ -246,8 +235,7 @@ namespace plugins
             string EnvioXML = System.Text.Encoding.UTF8.GetString(Blob);
             Log.WriteLine("ENVIO convertido\r\n" + EnvioXML);
 
-            System.Xml.XmlDocument Dom;
-            Dom = new System.Xml.XmlDocument();
+            System.Xml.XmlDocument Dom = new System.Xml.XmlDocument();
             Dom.LoadXml(EnvioXML);
             ValidadorXml.ValidaXML(
                    NAMESPACE,
@@ -273,11 +261,9 @@ namespace plugins
         {
             Log.WriteLine("plugin_fintel_juizdefora_rtc BeltaroCancelarNfse " + VERSAO);
             string UsaProtocoloTLS = FunGenericas.BuscaComplementosConfigurador(envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item, "UsaProtocoloTLS");
-            nfse_fintel_rtc.CancelarNfseEnvio envioOK = null;
-            envioOK = ConverteCancelarNfseEnvio(envio);
+            nfse_fintel_rtc.CancelarNfseEnvio envioOK = ConverteCancelarNfseEnvio(envio);
             System.IO.Stream STR = new System.IO.MemoryStream(512000);
-            System.Xml.Serialization.XmlSerializer XMLS = null;
-            XMLS = new System.Xml.Serialization.XmlSerializer(typeof(nfse_fintel_rtc.CancelarNfseEnvio));
+            System.Xml.Serialization.XmlSerializer XMLS = new System.Xml.Serialization.XmlSerializer(typeof(nfse_fintel_rtc.CancelarNfseEnvio));
             XMLS.Serialize(STR, envioOK);
             STR.Seek(0, System.IO.SeekOrigin.Begin);
             byte[] Blob = new byte[STR.Length];
@@ -285,8 +271,7 @@ namespace plugins
             string EnvioXML = System.Text.Encoding.UTF8.GetString(Blob);
             Log.WriteLine("ENVIO convertido\r\n" + EnvioXML);
 
-            System.Xml.XmlDocument Dom;
-            Dom = new System.Xml.XmlDocument();
+            System.Xml.XmlDocument Dom = new System.Xml.XmlDocument();
             Dom.LoadXml(EnvioXML);
             if (certificado != null)
             {
@@ -311,9 +296,7 @@ namespace plugins
                 System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
             }
 
-            string Retorno;
-            Retorno = null;
-            Retorno = Transmite(
+            string Retorno = Transmite(
                  url,
                  certificado,
                  "CancelarNfse",
@@ -589,8 +572,7 @@ namespace plugins
                     destInf.IBSCBS.valores.trib = null;
                 }
 
-                tcGReeRepRes ree = new tcGReeRepRes();
-                ree = IBSCBS.valores != null ? IBSCBS.valores.gReeRepRes : null;
+                tcGReeRepRes ree = IBSCBS.valores != null ? IBSCBS.valores.gReeRepRes : null;
                 // The reimbursement group is sent only when at least one document exists. An empty
                 // list leaves gReeRepRes unset, so the element is omitted.
                 if (ree != null && ree.documentos != null && ree.documentos.Count > 0)
@@ -840,7 +822,6 @@ namespace plugins
                 {
                     destInf.Tomador = new nfse_fintel_rtc.tcDadosTomador();
                     nfse_fintel_rtc.tcDadosTomador destInfTomador = destInf.Tomador;
-                    tcDadosTomador origInfTomador = orig.EnviarLoteRpsEnvio.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Tomador;
                     destInfTomador.IdentificacaoTomador = new nfse_fintel_rtc.tcIdentificacaoTomador();
                     destInfTomador.IdentificacaoTomador.CpfCnpj = new nfse_fintel_rtc.tcCpfCnpj();
                     destInfTomador.IdentificacaoTomador.CpfCnpj.ItemElementName = nfse_fintel_rtc.ItemChoiceType.Cnpj;
